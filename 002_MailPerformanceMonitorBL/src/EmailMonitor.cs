@@ -91,7 +91,7 @@ namespace MailPerformanceMonitorBL
 
         /// <summary>
         /// Runs on its own thread and shares _context with the receiver and deleter threads; all
-        /// three call SaveChanges on the same ObjectContext.
+        /// three call SaveChanges on the same ObjectContext, each under a lock on it.
         /// </summary>
         protected void EmailSender()
         {
@@ -100,6 +100,7 @@ namespace MailPerformanceMonitorBL
                 try
                 {
                     _log.Info("Start sending...");
+                    lock (_context)
                     foreach (var srcMbox in _mailBoxes)
                     {
                         foreach (var sendSchema in srcMbox.FromSendSchemas)
@@ -197,12 +198,15 @@ namespace MailPerformanceMonitorBL
                 {
                     // Messages never sent keep a null SentTimestamp and do not match this
                     // comparison, so they are never purged here.
-                    var messages = _context.Messages.Where(m => m.SentTimestamp <= DeleteOlderThan);
-                    foreach (var message in messages)
+                    lock (_context)
                     {
-                        _context.Messages.DeleteObject(message);
+                        var messages = _context.Messages.Where(m => m.SentTimestamp <= DeleteOlderThan);
+                        foreach (var message in messages)
+                        {
+                            _context.Messages.DeleteObject(message);
+                        }
+                        _context.SaveChanges();
                     }
-                    _context.SaveChanges();
                 }
                 catch (Exception exc)
                 {
@@ -221,6 +225,7 @@ namespace MailPerformanceMonitorBL
         {
             if (_context != null)
             {
+                lock (_context)
                 foreach (var resultId in messageIDs)
                 {
                     var message = _context.Messages.Where(m => m.Id == resultId).FirstOrDefault();

@@ -6,7 +6,6 @@ using System.Net.Mail;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Xml.Serialization;
-using MailPerformanceMonitorBL.Properties;
 using System.Collections.Generic;
 using OpenPop.Mime;
 using log4net;

@@ -1,7 +1,15 @@
 using System.Data.EntityClient;
+using System.Data.Metadata.Edm;
 using System.Data.Objects;
 using System.Data.Objects.DataClasses;
 using System.Xml.Serialization;
+using MailPerformanceMonitorBL;
+
+[assembly: EdmSchemaAttribute()]
+[assembly: EdmRelationshipAttribute("mailperformancemonitorModel", "fk_frommbxId", "tblmailbox_mbx", RelationshipMultiplicity.One, typeof(Mailbox), "tblmessage_msg", RelationshipMultiplicity.Many, typeof(Message), true)]
+[assembly: EdmRelationshipAttribute("mailperformancemonitorModel", "fk_tombxId", "tblmailbox_mbx", RelationshipMultiplicity.One, typeof(Mailbox), "tblmessage_msg", RelationshipMultiplicity.Many, typeof(Message), true)]
+[assembly: EdmRelationshipAttribute("mailperformancemonitorModel", "fk_ssaFrommbxId", "tblmailbox_mbx", RelationshipMultiplicity.One, typeof(Mailbox), "tblsendschema_ssa", RelationshipMultiplicity.Many, typeof(Sendschema), true)]
+[assembly: EdmRelationshipAttribute("mailperformancemonitorModel", "fk_ssaTombxId", "tblmailbox_mbx", RelationshipMultiplicity.One, typeof(Mailbox), "tblsendschema_ssa", RelationshipMultiplicity.Many, typeof(Sendschema), true)]
 
 namespace MailPerformanceMonitorBL
 {
