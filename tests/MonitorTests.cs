@@ -9,8 +9,17 @@ namespace MailPerformanceMonitorTests
 {
     public class MonitorTests
     {
+        /// <summary>
+        /// Sends nothing in its first minute, so that it leaves no test mail in flight.
+        /// </summary>
         private class TestMonitor : EmailMonitor
         {
+            public TestMonitor()
+            {
+                foreach (var mailbox in _mailBoxes)
+                    mailbox.LastSent = DateTime.Now;
+            }
+
             public void Process(List<long> messageIDs)
             {
                 ProcessMessages(messageIDs);
@@ -23,23 +32,27 @@ namespace MailPerformanceMonitorTests
         }
 
         [Fact]
-        public void MonitorSendsReceivesAndStampsAMessage()
+        public void MonitorSendsReceivesAndStampsMessagesBothWays()
         {
             var start = DateTime.Now;
             var monitor = new EmailMonitor();
             monitor.Start();
             try
             {
-                Message message = null;
-                // Each pass sleeps 30 s: the mail sent in the first pass is received in the second.
-                for (int i = 0; i < 100 && message == null; i++)
+                var received = new List<Message>();
+                // Each pass sleeps 30 s; the sample mailboxes send every 300 s and are read every 60 s, so
+                // the two mails of the first pass are received in it or about a minute later.
+                for (int i = 0; i < 100 && received.Count < 2; i++)
                 {
                     Thread.Sleep(1000);
-                    message = Message.GetMessages(false).FirstOrDefault(m => m.SentTimestamp >= start && m.ReceivedTimestamp != null);
+                    received = Message.GetMessages(false).Where(m => m.SentTimestamp >= start && m.ReceivedTimestamp != null).ToList();
                 }
-                Assert.NotNull(message);
-                Assert.True(message.ReceivedTimestamp >= message.SentTimestamp);
-                Assert.DoesNotContain("MessageID: " + message.Id, TestMailboxes.Subjects(message.ToMailbox));
+                Assert.Equal(2, received.Count);
+                foreach (var message in received)
+                {
+                    Assert.True(message.ReceivedTimestamp >= message.SentTimestamp);
+                    Assert.DoesNotContain("MessageID: " + message.Id, TestMailboxes.Subjects(message.ToMailbox));
+                }
             }
             finally
             {
