@@ -24,7 +24,7 @@ namespace MailPerformanceMonitorTests
                 Thread.Sleep(100);
 
             Assert.Equal(new List<long> { 12 }, mailbox.GetReceivedMessageIDsAndDelete());
-            Assert.Equal(new[] { "MessageID: 7x", "Plain subject" }, TestMailboxes.Subjects(mailbox).OrderBy(s => s));
+            Assert.Equal(new[] { "MessageID: 7x", "Plain subject" }, TestMailboxes.Subjects(mailbox, true).OrderBy(s => s));
 
             mailbox.POPPort = 1;
             Assert.Empty(mailbox.GetReceivedMessageIDsAndDelete());

@@ -1,7 +1,7 @@
 // Stand-in for an Entity Framework 4 provider for MySQL/MariaDB: the services EF asks of the
 // provider, a manifest for the store types that the model's SSDL uses, and a SQL generator for the
-// command trees that this program makes and nothing beyond: select with filter, limit, sort and
-// inner and left outer joins, insert returning the new identity, update and delete, every value a parameter.
+// command trees that this program makes and nothing beyond: select with filter, limit, sort, inner
+// and left outer joins; insert returning the new identity; update; delete; every value a parameter.
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -188,8 +188,6 @@ namespace MySqlEntityProvider
                     return "NULL";
                 case DbParameterReferenceExpression parameter:
                     return "@" + parameter.ParameterName;
-                case DbAndExpression and:
-                    return "(" + Expression(and.Left) + " AND " + Expression(and.Right) + ")";
                 case DbComparisonExpression comparison when comparison.ExpressionKind == DbExpressionKind.Equals:
                     return "(" + Expression(comparison.Left) + " = " + Expression(comparison.Right) + ")";
                 case DbComparisonExpression comparison when comparison.ExpressionKind == DbExpressionKind.LessThanOrEquals:
