@@ -100,9 +100,10 @@ namespace MySqlEntityProvider
                     sql += " ORDER BY " + _orderBy;
                 return _limit == null ? sql : sql + " LIMIT " + _limit;
             }
-            var target = (DbScanExpression)((DbModificationCommandTree)tree).Target.Expression;
+            var modification = (DbModificationCommandTree)tree;
+            var target = (DbScanExpression)modification.Target.Expression;
             var table = Quote(target.Target.Name);
-            _aliases[((DbModificationCommandTree)tree).Target.VariableName] = table;
+            _aliases[modification.Target.VariableName] = table;
             switch (tree)
             {
                 case DbInsertCommandTree insert:
