@@ -36,11 +36,11 @@ namespace MailPerformanceMonitorBL
         /// </summary>
         public List<Int64> GetReceivedMessageIDsAndDelete()
         {
+            Pop3Client pop3client = new Pop3Client();
             try
             {
                 _log.Info(string.Format("Checking mailbox for {0}", this.EmailAddress));
                 List<Int64> messageIDs = new List<Int64>();
-                Pop3Client pop3client = new Pop3Client();
                 // POPSSL chooses between a plain and an SSL connection on POPPort.
                 pop3client.Connect(this.POPHostname, this.POPPort, this.POPSSL);
                 if (pop3client.Connected)
@@ -90,6 +90,7 @@ namespace MailPerformanceMonitorBL
             catch (Exception exc)
             {
                 _log.Error("On GetReceivedMessageIDsAndDelete", exc);
+                pop3client.Dispose();
                 return new List<Int64>();
             }
         }

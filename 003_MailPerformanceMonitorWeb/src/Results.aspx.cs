@@ -41,19 +41,19 @@ namespace MailPerformanceMonitorWeb
                 // must write the same five literals so every row has all its cells.
                 if (message.DeliveryTimeSeconds > Config.MaxThreshold || message.DeliveryTimeSeconds == 0)
                 {
-                    ((Literal)e.Item.FindControl("litFrom")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}<div>", message.FromMailbox.EmailAddress);
-                    ((Literal)e.Item.FindControl("litTo")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}<div>", message.ToMailbox.EmailAddress);
-                    ((Literal)e.Item.FindControl("litSent")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}<div>", message.SentTimestamp == null ? "&nbsp;" : message.SentTimestamp.ToString());
-                    ((Literal)e.Item.FindControl("litReceived")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}<div>", message.ReceivedTimestamp == null ? "&nbsp;" : message.ReceivedTimestamp.ToString());
-                    ((Literal)e.Item.FindControl("litDiff")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}<div>", Math.Round(message.DeliveryTimeSeconds, 0).ToString());
+                    ((Literal)e.Item.FindControl("litFrom")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}</div>", message.FromMailbox.EmailAddress);
+                    ((Literal)e.Item.FindControl("litTo")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}</div>", message.ToMailbox.EmailAddress);
+                    ((Literal)e.Item.FindControl("litSent")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}</div>", message.SentTimestamp == null ? "&nbsp;" : message.SentTimestamp.ToString());
+                    ((Literal)e.Item.FindControl("litReceived")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}</div>", message.ReceivedTimestamp == null ? "&nbsp;" : message.ReceivedTimestamp.ToString());
+                    ((Literal)e.Item.FindControl("litDiff")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}</div>", Math.Round(message.DeliveryTimeSeconds, 0).ToString());
                 }
                 else
                 {
-                    ((Literal)e.Item.FindControl("litFrom")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}<div>", message.FromMailbox.EmailAddress);
-                    ((Literal)e.Item.FindControl("litTo")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}<div>", message.ToMailbox.EmailAddress);
-                    ((Literal)e.Item.FindControl("litSent")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}<div>", message.SentTimestamp == null ? "&nbsp;" : message.SentTimestamp.ToString());
-                    ((Literal)e.Item.FindControl("litReceived")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}<div>", message.ReceivedTimestamp == null ? "&nbsp;" : message.ReceivedTimestamp.ToString());
-                    ((Literal)e.Item.FindControl("litDiff")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}<div>", Math.Round(message.DeliveryTimeSeconds, 0).ToString());
+                    ((Literal)e.Item.FindControl("litFrom")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}</div>", message.FromMailbox.EmailAddress);
+                    ((Literal)e.Item.FindControl("litTo")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}</div>", message.ToMailbox.EmailAddress);
+                    ((Literal)e.Item.FindControl("litSent")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}</div>", message.SentTimestamp == null ? "&nbsp;" : message.SentTimestamp.ToString());
+                    ((Literal)e.Item.FindControl("litReceived")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}</div>", message.ReceivedTimestamp == null ? "&nbsp;" : message.ReceivedTimestamp.ToString());
+                    ((Literal)e.Item.FindControl("litDiff")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}</div>", Math.Round(message.DeliveryTimeSeconds, 0).ToString());
                 }
             }
             catch (Exception ex)

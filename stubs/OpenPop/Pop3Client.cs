@@ -1,13 +1,15 @@
 // Stand-in for OpenPop.NET's Pop3Client, which is not served: only the members that
 // Mailbox.GetReceivedMessageIDsAndDelete calls, with the POP3 work handed to MailKit.
-// Message numbers run from 1, as the caller uses them; deletions are committed at Disconnect.
+// Message numbers run from 1, as the caller uses them; deletions are committed at Disconnect,
+// and Dispose closes the connection without committing them.
+using System;
 using MailKit.Security;
 using MimeKit;
 using OpenPop.Mime;
 
 namespace OpenPop.Pop3
 {
-    public class Pop3Client
+    public class Pop3Client : IDisposable
     {
         private readonly MailKit.Net.Pop3.Pop3Client _client = new MailKit.Net.Pop3.Pop3Client();
 
@@ -45,6 +47,11 @@ namespace OpenPop.Pop3
         {
             if (_client.IsConnected)
                 _client.Disconnect(true);
+        }
+
+        public void Dispose()
+        {
+            _client.Dispose();
         }
     }
 }
