@@ -33,5 +33,5 @@ doveadm stop >/dev/null 2>&1 || true
 dovecot
 
 service mariadb status >/dev/null 2>&1 || service mariadb start >/dev/null
-mysql < 002_MailPerformanceMonitorBL/Database/schema.sql
-mysql < 002_MailPerformanceMonitorBL/Database/sampledata.sql
+mysql < MailPerformanceMonitorBL/Database/schema.sql
+mysql < MailPerformanceMonitorBL/Database/sampledata.sql
