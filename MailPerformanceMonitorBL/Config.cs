@@ -21,7 +21,7 @@ namespace MailPerformanceMonitorBL
                 { 
                     // A missing key yields 3600; a value that is present but not an integer throws
                     // inside int.Parse and falls back to the same 3600 in the catch.
-                    return (ConfigurationManager.AppSettings["MaxThreshold"] == null) ? 3600 : int.Parse(ConfigurationManager.AppSettings["MaxThreshold"].ToString());
+                    return (ConfigurationManager.AppSettings["MaxThreshold"] == null) ? 3600 : int.Parse(ConfigurationManager.AppSettings["MaxThreshold"]);
                 }
                 catch (Exception exc)
                 {
@@ -39,7 +39,7 @@ namespace MailPerformanceMonitorBL
                 {
                     // A missing key means false; any text other than "true" or "false"
                     // (case-insensitive) throws and also falls back to false.
-                    return (ConfigurationManager.AppSettings["DeleteOldMessages"] != null) && bool.Parse(ConfigurationManager.AppSettings["DeleteOldMessages"].ToString());
+                    return (ConfigurationManager.AppSettings["DeleteOldMessages"] != null) && bool.Parse(ConfigurationManager.AppSettings["DeleteOldMessages"]);
                 }
                 catch (Exception exc)
                 {
@@ -56,7 +56,7 @@ namespace MailPerformanceMonitorBL
                 {
                     // Number of days; a missing key gives 60 and an unparsable value also gives
                     // 60.
-                    return (ConfigurationManager.AppSettings["DeletedMessagesOlderThan"] == null) ? 60 : int.Parse(ConfigurationManager.AppSettings["DeletedMessagesOlderThan"].ToString());
+                    return (ConfigurationManager.AppSettings["DeletedMessagesOlderThan"] == null) ? 60 : int.Parse(ConfigurationManager.AppSettings["DeletedMessagesOlderThan"]);
                 }
                 catch (Exception exc)
                 {

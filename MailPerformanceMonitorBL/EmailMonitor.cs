@@ -231,7 +231,7 @@ namespace MailPerformanceMonitorBL
                     var message = _context.Messages.Where(m => m.Id == resultId).FirstOrDefault();
                     if (message != null)
                     {
-                        _log.Info(string.Format("Processing MessageID: {0}", resultId.ToString()));
+                        _log.Info(string.Format("Processing MessageID: {0}", resultId));
                         if (!message.ReceivedTimestamp.HasValue)
                         {
                             message.ReceivedTimestamp = DateTime.Now;
@@ -239,7 +239,7 @@ namespace MailPerformanceMonitorBL
                         }
                     }
                     else
-                        _log.Warn(string.Format("MessageID {0} not found in DB!", resultId.ToString()));
+                        _log.Warn(string.Format("MessageID {0} not found in DB!", resultId));
                 }
             }
             else

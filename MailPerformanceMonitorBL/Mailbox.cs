@@ -47,7 +47,7 @@ namespace MailPerformanceMonitorBL
                 {
                     pop3client.Authenticate(this.POPUsername, this.POPPassword);
                     var messageCount = pop3client.GetMessageCount();
-                    _log.Info(string.Format("Found {0} messages in mailbox {1}", messageCount.ToString(), this.EmailAddress));
+                    _log.Info(string.Format("Found {0} messages in mailbox {1}", messageCount, this.EmailAddress));
                     // Scans at most the 10 newest messages, from the highest index down, because
                     // POP3 numbers messages from 1 with the newest last. With 25 messages i runs
                     // 25..16; with 4 it runs 4..1; with 0 the loop does not run.

@@ -17,7 +17,7 @@ namespace MailPerformanceMonitorWeb
             // A missing ErrorOnly parameter gives -1, which shows all messages; only the value 1
             // restricts the list to failed ones. A non-numeric value makes Int32.Parse throw here,
             // outside the try block below.
-            ErrorOnly = Request.QueryString["ErrorOnly"] == null ? -1 : Int32.Parse(Request.QueryString["ErrorOnly"].ToString());
+            ErrorOnly = Request.QueryString["ErrorOnly"] == null ? -1 : Int32.Parse(Request.QueryString["ErrorOnly"]);
             try
             {
                 var messages = MailPerformanceMonitorBL.Message.GetMessages(ErrorOnly == 1);
@@ -45,7 +45,7 @@ namespace MailPerformanceMonitorWeb
                     ((Literal)e.Item.FindControl("litTo")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}</div>", message.ToMailbox.EmailAddress);
                     ((Literal)e.Item.FindControl("litSent")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}</div>", message.SentTimestamp == null ? "&nbsp;" : message.SentTimestamp.ToString());
                     ((Literal)e.Item.FindControl("litReceived")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}</div>", message.ReceivedTimestamp == null ? "&nbsp;" : message.ReceivedTimestamp.ToString());
-                    ((Literal)e.Item.FindControl("litDiff")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}</div>", Math.Round(message.DeliveryTimeSeconds, 0).ToString());
+                    ((Literal)e.Item.FindControl("litDiff")).Text = String.Format("<div style=\"background : red; padding: 2px;\">{0}</div>", Math.Round(message.DeliveryTimeSeconds, 0));
                 }
                 else
                 {
@@ -53,7 +53,7 @@ namespace MailPerformanceMonitorWeb
                     ((Literal)e.Item.FindControl("litTo")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}</div>", message.ToMailbox.EmailAddress);
                     ((Literal)e.Item.FindControl("litSent")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}</div>", message.SentTimestamp == null ? "&nbsp;" : message.SentTimestamp.ToString());
                     ((Literal)e.Item.FindControl("litReceived")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}</div>", message.ReceivedTimestamp == null ? "&nbsp;" : message.ReceivedTimestamp.ToString());
-                    ((Literal)e.Item.FindControl("litDiff")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}</div>", Math.Round(message.DeliveryTimeSeconds, 0).ToString());
+                    ((Literal)e.Item.FindControl("litDiff")).Text = String.Format("<div style=\"background : white; padding: 2px;\">{0}</div>", Math.Round(message.DeliveryTimeSeconds, 0));
                 }
             }
             catch (Exception ex)
