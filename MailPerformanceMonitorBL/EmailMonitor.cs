@@ -108,7 +108,7 @@ namespace MailPerformanceMonitorBL
                             // Sending is throttled by the target mailbox's LastSent, not by the
                             // schema, so several schemas pointing at one target share a single
                             // interval.
-                            if (((DateTime.Now - (sendSchema.ToMailbox.LastSent)).TotalSeconds > sendSchema.ToMailbox.SendInterval) && sendSchema.Active
+                            if (((DateTime.Now - sendSchema.ToMailbox.LastSent).TotalSeconds > sendSchema.ToMailbox.SendInterval) && sendSchema.Active
                                     && sendSchema.FromMailbox.Active && sendSchema.ToMailbox.Active)
                             { 
                                 try
@@ -119,8 +119,8 @@ namespace MailPerformanceMonitorBL
                                         ToMailbox = sendSchema.ToMailbox
                                     };
                                     // The message is saved before sending so the database assigns
-                                    // its Id, which Send presumably needs to put into the
-                                    // "MessageID: n" subject the receiver parses.
+                                    // its Id, which Send puts into the "MessageID: n" subject the
+                                    // receiver parses.
                                     _context.Messages.AddObject(message);
                                     _context.SaveChanges();
                                     message.Send();
@@ -164,7 +164,7 @@ namespace MailPerformanceMonitorBL
                     {
                         if (mbox.Active)
                         {
-                            if ((DateTime.Now - (mbox.LastReceived)).TotalSeconds > mbox.ReceiveInterval)
+                            if ((DateTime.Now - mbox.LastReceived).TotalSeconds > mbox.ReceiveInterval)
                             {
                                 // Messages matched here are deleted from the server, so an Id that
                                 // fails to process below is not fetched again.
@@ -192,8 +192,8 @@ namespace MailPerformanceMonitorBL
         {
             while (!_abortThreads)
             {
-                // Equals DateTime.Now.AddDays(-n); with the default 60 the cutoff is 60 days ago.
-                DateTime DeleteOlderThan = DateTime.Now.AddDays(Config.DeletedMessagesOlderThan - Config.DeletedMessagesOlderThan*2);
+                // With the default 60 the cutoff is 60 days ago.
+                DateTime DeleteOlderThan = DateTime.Now.AddDays(-Config.DeletedMessagesOlderThan);
                 try
                 {
                     // Messages never sent keep a null SentTimestamp and do not match this
